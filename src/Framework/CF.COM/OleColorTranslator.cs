@@ -29,7 +29,7 @@ namespace Odyssey.CFCOM
 			System.Drawing.SystemColors.InactiveCaptionText,
 			System.Drawing.SystemColors.ControlLightLight,
 			System.Drawing.SystemColors.ControlDarkDark,
-			System.Drawing.SystemColors.ControlLightLight,
+			System.Drawing.SystemColors.ControlLight,
 			System.Drawing.SystemColors.InfoText,
 			System.Drawing.SystemColors.Info,
 		};

@@ -24,6 +24,7 @@ namespace Odyssey.CFCOM.Utility
 		private const ushort VT_DECIMAL = 14;
 		private const ushort VT_UI1 = 17;
 		private const ushort VT_ARRAY = 0x2000;
+		private const ushort VT_BYREF = 0x4000;
 
 		////////////////////////////////////////////////////////////////////////////////
 		// C# TO VARIANT
@@ -325,6 +326,210 @@ namespace Odyssey.CFCOM.Utility
 			index_var[0] = i;			
 			return g_GetOutVarByHandle(vars, index_var, 1, out value);
 		}//g_GetOutVar()
+
+		/// <summary>
+		///  Convert a C# value to a new variant, an OutParameter to a [out] variant of its value.
+		/// </summary>
+		public static int g_VarToVariant(object o, out IntPtr pvar)
+		{
+			pvar = IntPtr.Zero;
+			switch(o)
+			{
+				case null:
+					return g_CreateValueResult(VT_EMPTY, IntPtr.Zero, 0, out pvar);
+				case byte val:
+					return g_CreateValueResult(VT_UI1, ref val, 0, out pvar);
+				case short val:
+					return g_CreateValueResult(VT_I2, ref val, 0, out pvar);
+				case int val:
+					return g_CreateValueResult(VT_I4, ref val, 0, out pvar);
+				case float val:
+					return g_CreateValueResult(VT_R4, ref val, 0, out pvar);
+				case double val:
+					return g_CreateValueResult(VT_R8, ref val, 0, out pvar);
+				case decimal val:
+					return g_CreateValueResult(VT_DECIMAL, ref val, 0, out pvar);
+				case string val:
+					return g_CreateValueResult(VT_BSTR, val, 0, out pvar);
+				case bool val:
+					short boolVal = (short)(val ? -1 : 0);
+					return g_CreateValueResult(VT_BOOL, ref boolVal, 0, out pvar);
+				case DateTime val:
+					double date = DateConverter.ToOADate(val.Ticks);
+					return g_CreateValueResult(VT_DATE, ref date, 0, out pvar);
+				case VariantCurrency val:
+					long cy = decimal.ToInt64(val.Value * 10000);
+					return g_CreateValueResult(VT_CY, ref cy, 0, out pvar);
+				case VariantError val:
+					int scode = val.Value;
+					return g_CreateValueResult(VT_ERROR, ref scode, 0, out pvar);
+				case ComObject val:
+					return g_CreateValueResult(VT_DISPATCH, val.Handle, 0, out pvar);
+				case byte[] val:
+					return g_CreateValueResult(VT_ARRAY | VT_UI1, val, (uint)val.Length, out pvar);
+				case int[] val:
+					return g_CreateValueResult(VT_ARRAY | VT_I4, val, (uint)val.Length, out pvar);
+				case object[] val:
+					///// Variant array, set element by element.
+					int hr = g_CreateValueResult(VT_ARRAY | VT_VARIANT, IntPtr.Zero, (uint)val.Length, out pvar);
+					for(int i = 0; i < val.Length && 0 <= hr; i++)
+					{
+						IntPtr element = IntPtr.Zero;
+						hr = g_VarToVariant(val[i], out element);
+						if(0 <= hr)
+						{
+							hr = g_SetOutVar(pvar, i, element);
+							g_DeleteVariant(element);
+						}
+					}
+					if(0 > hr && IntPtr.Zero != pvar)
+					{
+						g_DeleteVariant(pvar);
+						pvar = IntPtr.Zero;
+					}
+					return hr;
+				case OutParameter val:
+					///// [out] variant referring to a copy of the value.
+					IntPtr value = IntPtr.Zero;
+					hr = g_VarToVariant(val.Value, out value);
+					if(0 <= hr)
+					{
+						hr = g_CreateValueResult(VT_BYREF | VT_VARIANT, value, 0, out pvar);
+						g_DeleteVariant(value);
+					}
+					return hr;
+			}
+			return ErrorCodes.DISP_E_TYPEMISMATCH;
+		}//g_VarToVariant()
+
+		/// <summary>
+		///  Convert a variant to a C# value, a [out] variant to its value.
+		/// </summary>
+		public static int g_VariantToVar(IntPtr pvar, out object o)
+		{
+			ushort vt;
+			return privateVariantToVar(pvar, out o, out vt);
+		}//g_VariantToVar()
+
+		private static int privateVariantToVar(IntPtr pvar, out object o, out ushort vt)
+		{
+			o = null;
+			uint count = 0;
+			///// Get type and count.
+			int hr = g_GetValueResult(pvar, out vt, IntPtr.Zero, ref count);
+			if(0 > hr)
+			{
+				return hr;
+			}
+			switch(vt)
+			{
+				case VT_EMPTY:
+				case VT_NULL:
+					break;
+				case VT_UI1:
+					byte byteVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref byteVal, ref count);
+					o = byteVal;
+					break;
+				case VT_I2:
+					short shortVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref shortVal, ref count);
+					o = shortVal;
+					break;
+				case VT_I4:
+					int intVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref intVal, ref count);
+					o = intVal;
+					break;
+				case VT_R4:
+					float floatVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref floatVal, ref count);
+					o = floatVal;
+					break;
+				case VT_R8:
+					double doubleVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref doubleVal, ref count);
+					o = doubleVal;
+					break;
+				case VT_DECIMAL:
+					decimal decimalVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref decimalVal, ref count);
+					o = decimalVal;
+					break;
+				case VT_BSTR:
+					IntPtr bstr = IntPtr.Zero;
+					hr = g_GetValueResult(pvar, out vt, ref bstr, ref count);
+					o = Marshal.PtrToStringUni(bstr, (int)count);
+					break;
+				case VT_BOOL:
+					short boolVal = 0;
+					hr = g_GetValueResult(pvar, out vt, ref boolVal, ref count);
+					o = 0 != boolVal;
+					break;
+				case VT_DATE:
+					double date = 0;
+					hr = g_GetValueResult(pvar, out vt, ref date, ref count);
+					o = new DateTime(DateConverter.FromOADate(date));
+					break;
+				case VT_CY:
+					long cy = 0;
+					hr = g_GetValueResult(pvar, out vt, ref cy, ref count);
+					o = new VariantCurrency((decimal)cy / 10000);
+					break;
+				case VT_ERROR:
+					int scode = 0;
+					hr = g_GetValueResult(pvar, out vt, ref scode, ref count);
+					o = new VariantError(scode);
+					break;
+				case VT_DISPATCH:
+					IntPtr handle = IntPtr.Zero;
+					hr = g_GetValueResult(pvar, out vt, ref handle, ref count);
+					o = new ComObject(handle);
+					break;
+				case VT_ARRAY | VT_UI1:
+					byte[] bytes = new byte[count];
+					hr = g_GetValueResult(pvar, out vt, bytes, ref count);
+					o = bytes;
+					break;
+				case VT_ARRAY | VT_I4:
+					int[] ints = new int[count];
+					hr = g_GetValueResult(pvar, out vt, ints, ref count);
+					o = ints;
+					break;
+				case VT_ARRAY | VT_VARIANT:
+					///// Element by element, [out] elements as OutParameter.
+					object[] vars = new object[count];
+					for(int i = 0; i < vars.Length && 0 <= hr; i++)
+					{
+						IntPtr element = IntPtr.Zero;
+						hr = g_GetOutVar(pvar, i, out element);
+						if(0 <= hr)
+						{
+							ushort vtElement;
+							hr = privateVariantToVar(element, out vars[i], out vtElement);
+							if(0 != (vtElement & VT_BYREF))
+							{
+								vars[i] = new OutParameter(vars[i]);
+							}
+							g_DeleteVariant(element);
+						}
+					}
+					o = vars;
+					break;
+				case VT_BYREF | VT_VARIANT:
+					IntPtr referred = IntPtr.Zero;
+					hr = g_GetValueResult(pvar, out vt, ref referred, ref count);
+					if(0 <= hr)
+					{
+						hr = g_VariantToVar(referred, out o);
+					}
+					break;
+				default:
+					hr = ErrorCodes.DISP_E_BADVARTYPE;
+					break;
+			}
+			return hr;
+		}//privateVariantToVar()
 
 		////////////////////////////////////////////////////////////////////////////////
 		// COM OPERATIONS
