@@ -1,6 +1,7 @@
-// Stand-in for Windows CE's Microsoft.WindowsCE.Forms (MessageWindow, Message):
-// only the members that CF.COM's ComObject uses.
+// Stand-in for Windows CE's Microsoft.WindowsCE.Forms (MessageWindow, Message): only the
+// members that CF.COM's ComObject uses, over the window table of the coredll stand-in.
 using System;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.WindowsCE.Forms
 {
@@ -17,10 +18,21 @@ namespace Microsoft.WindowsCE.Forms
 	}//Message
 
 	/// <summary>
-	/// A window that only receives messages.
+	/// A window that only receives messages, each handed to WndProc.
 	/// </summary>
 	public class MessageWindow : IDisposable
 	{
+		private delegate IntPtr WindowProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+
+		///// Alive as long as the window.
+		private WindowProc m_proc;
+
+		public MessageWindow()
+		{
+			m_proc = new WindowProc(privateWndProc);
+			this.Hwnd = CreateWindow(m_proc);
+		}//MessageWindow()
+
 		public IntPtr Hwnd { get; private set; }
 
 		protected virtual void WndProc(ref Message m)
@@ -29,6 +41,20 @@ namespace Microsoft.WindowsCE.Forms
 
 		public void Dispose()
 		{
+			DestroyWindow(this.Hwnd);
+			this.Hwnd = IntPtr.Zero;
 		}//Dispose()
+
+		private IntPtr privateWndProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
+		{
+			Message m = new Message { HWnd = hWnd, Msg = msg, WParam = wParam, LParam = lParam };
+			this.WndProc(ref m);
+			return m.Result;
+		}//privateWndProc()
+
+		[DllImport("coredll")]
+		private extern static IntPtr CreateWindow(WindowProc proc);
+		[DllImport("coredll")]
+		private extern static bool DestroyWindow(IntPtr hWnd);
 	}//MessageWindow
 }//Microsoft.WindowsCE.Forms

@@ -14,8 +14,13 @@
  *   get NAME                 a copy of the value put under NAME, else DISP_E_MEMBERNOTFOUND
  *   get Var                  the values held, as a VARIANT array
  *   TryGet(NAME, [out] VAL)  whether NAME is held; writes its value to VAL
+ *   Fire(NAME, ARGS...)      sends event NAME with ARGS to each connected sink's window
+ *                            (coredll stand-in's SendMessage), then hands back what the
+ *                            handlers left in the [out] ARGS; fails with DISP_E_EXCEPTION
+ *                            and the handler's message when one fails
  * The licence call refuses every key.
  */
+#include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -27,6 +32,8 @@
 #define CLASS_E_NOTLICENSED ((int)0x80040112)
 #define DISP_E_MEMBERNOTFOUND ((int)0x80020003)
 #define DISP_E_BADPARAMCOUNT ((int)0x8002000E)
+#define DISP_E_EXCEPTION ((int)0x80020009)
+#define WM_USER 0x0400
 #define DISPATCH_PROPERTYPUT 4
 #define DISPATCH_PROPERTYPUTREF 8
 
@@ -63,12 +70,23 @@ typedef struct Property
 	struct Property *next;
 } Property;
 
+typedef struct Sink
+{
+	uint32_t cookie;
+	void *hWnd;
+	struct Sink *next;
+} Sink;
+
 struct Object
 {
 	const Class *cls;
 	long refs;
 	Property *props;
+	Sink *sinks;
 };
+
+static pthread_mutex_t sinksLock = PTHREAD_MUTEX_INITIALIZER;
+static uint32_t lastCookie;
 
 static const Class classes[] = {
 	{ "StandIn.PropertyBag", "IStandInPropertyBag", { 0x5f3e2a10, 0x7c41, 0x4b9d, { 0x9a, 0x2e, 0x61, 0x0c, 0x3d, 0x58, 0xb7, 0x14 } } },
@@ -79,11 +97,15 @@ static const struct { int code; const char *text; } messages[] = {
 	{ CLASS_E_NOTLICENSED, "Class is not licensed for use" },
 	{ DISP_E_MEMBERNOTFOUND, "Member not found" },
 	{ DISP_E_BADPARAMCOUNT, "Invalid number of parameters" },
+	{ DISP_E_EXCEPTION, "Exception occurred" },
 };
 
 int WinAddRef(Object *o);
 int WinRelease(Object *o);
 int g_SetOutVarByHandle(VARIANT *vars, const int *index, int cindex, const VARIANT *v);
+int g_CreateValueResult(uint16_t vt, const void *val, uint32_t count, VARIANT **pvar);
+int g_DeleteValueResult(VARIANT *v);
+intptr_t SendMessage(void *hWnd, uint32_t msg, intptr_t wParam, intptr_t lParam);
 
 /* UTF-8 to a new NUL-terminated UTF-16 string. */
 static uint16_t *bstr_from_utf8(const char *s)
@@ -190,6 +212,27 @@ static Property **find(Object *o, const uint16_t *name)
 	return p;
 }
 
+/* Sends an event to each sink: event holds its name, then room for the error code and
+   message that a failing handler leaves; args holds the arguments. */
+static int fire(Object *o, VARIANT *event, VARIANT *args)
+{
+	pthread_mutex_lock(&sinksLock);
+	size_t count = 0;
+	for(Sink *s = o->sinks; s; s = s->next)
+		count++;
+	void **windows = malloc((count + 1) * sizeof(void *));
+	count = 0;
+	for(Sink *s = o->sinks; s; s = s->next)
+		windows[count++] = s->hWnd;
+	pthread_mutex_unlock(&sinksLock);
+	int hr = S_OK;
+	for(size_t i = 0; i < count && S_OK == hr; i++)
+		if(0 > SendMessage(windows[i], WM_USER, (intptr_t)event, (intptr_t)args))
+			hr = DISP_E_EXCEPTION;
+	free(windows);
+	return hr;
+}
+
 /* The stand-in classes' members. */
 static int invoke(Object *o, const char *member, const uint16_t *name, uint16_t flags, VARIANT *args, VARIANT **result, VARIANT **excep)
 {
@@ -235,6 +278,27 @@ static int invoke(Object *o, const char *member, const uint16_t *name, uint16_t 
 		(*result)->vt = VT_BOOL;
 		*(int16_t *)(*result)->raw = held ? -1 : 0;
 		return S_OK;
+	}
+	if(!strcmp(member, "Fire"))
+	{
+		if(!argc)
+			return DISP_E_BADPARAMCOUNT;
+		VARIANT *event, *params;
+		g_CreateValueResult(VT_ARRAY | VT_VARIANT, NULL, 3, &event);
+		var_copy(event->array.data, &argv[0]);
+		g_CreateValueResult(VT_ARRAY | VT_VARIANT, NULL, argc - 1, &params);
+		for(uint32_t i = 1; i < argc; i++)
+			var_copy((VARIANT *)params->array.data + i - 1, &argv[i]);
+		int hr = fire(o, event, params);
+		VARIANT *message = (VARIANT *)event->array.data + 2;
+		if(0 > hr && VT_BSTR == message->vt)
+			var_copy(*excep = malloc(sizeof(VARIANT)), message);
+		for(int i = 1; i < (int)argc; i++)
+			if(argv[i].vt & VT_BYREF)
+				g_SetOutVarByHandle(args, &i, 1, (VARIANT *)params->array.data + i - 1);
+		g_DeleteValueResult(event);
+		g_DeleteValueResult(params);
+		return hr;
 	}
 	if(!*p)
 	{
@@ -378,6 +442,12 @@ int WinRelease(Object *o)
 			var_clear(&p->value);
 			free(p);
 		}
+		while(o->sinks)
+		{
+			Sink *s = o->sinks;
+			o->sinks = s->next;
+			free(s);
+		}
 		free(o);
 	}
 	return (int)refs;
@@ -396,6 +466,35 @@ int g_ErrorCodeToMessage(int code, uint16_t **message)
 		}
 	}
 	return S_FALSE;
+}
+
+/* #16: connects a window to the object's events. */
+int WinConnectToConnectionPoint(Object *o, void *hWnd, uint32_t *cookie)
+{
+	Sink *s = malloc(sizeof *s);
+	pthread_mutex_lock(&sinksLock);
+	*s = (Sink){ *cookie = ++lastCookie, hWnd, o->sinks };
+	o->sinks = s;
+	pthread_mutex_unlock(&sinksLock);
+	return S_OK;
+}
+
+/* #17 */
+int WinDisconnectFromConnectionPoint(Object *o, uint32_t cookie)
+{
+	pthread_mutex_lock(&sinksLock);
+	for(Sink **s = &o->sinks; *s; s = &(*s)->next)
+	{
+		if(cookie == (*s)->cookie)
+		{
+			Sink *gone = *s;
+			*s = gone->next;
+			free(gone);
+			break;
+		}
+	}
+	pthread_mutex_unlock(&sinksLock);
+	return S_OK;
 }
 
 /* #19: the interface name and, into iid, the IID. */

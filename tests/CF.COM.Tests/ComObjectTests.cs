@@ -99,6 +99,57 @@ namespace Odyssey.CFCOM.Tests
 		}
 
 		[Fact]
+		public void EventReachesHandlerAndOutParameterComesBack()
+		{
+			using(ComObject bag = new ComObject(PropertyBag))
+			{
+				string name = null;
+				object[] arrived = null;
+				bag.ComEvent += delegate(object sender, ComEventArgs e)
+				{
+					name = e.Name;
+					arrived = new object[] { e.Parameters[0], e.Parameters[1], e.Parameters[2], ((OutParameter)e.Parameters[3]).Value };
+					((OutParameter)e.Parameters[3]).Value = "written";
+				};
+				OutParameter reply = new OutParameter(0);
+				bag.Invoke("Fire", InvokeFlags.CallMethod, "Changed", 1, "two", 2.5, reply);
+				Assert.Equal("Changed", name);
+				Assert.Equal(new object[] { 1, "two", 2.5, 0 }, arrived);
+				Assert.Equal("written", reply.Value);
+			}
+		}
+
+		[Fact]
+		public void HandlerFailureFailsTheCall()
+		{
+			using(ComObject bag = new ComObject(PropertyBag))
+			{
+				bag.ComEvent += delegate(object sender, ComEventArgs e) { throw new InvalidOperationException("handler failed"); };
+				ComException failure = Assert.Throws<ComException>(() => bag.Invoke("Fire", InvokeFlags.CallMethod, "Changed"));
+				Assert.Equal("0x80020009: handler failed", failure.Message);
+			}
+		}
+
+		[Fact]
+		public void NothingArrivesAfterRemovalOrDisposal()
+		{
+			int seen = 0;
+			ComEventHandler handler = delegate(object sender, ComEventArgs e) { seen++; };
+			ComObject listener = new ComObject(PropertyBag);
+			using(ComObject bag = new ComObject(listener.Handle))
+			{
+				listener.ComEvent += handler;
+				bag.Invoke("Fire", InvokeFlags.CallMethod, "Changed");
+				listener.ComEvent -= handler;
+				bag.Invoke("Fire", InvokeFlags.CallMethod, "Changed");
+				listener.ComEvent += handler;
+				listener.Dispose();
+				bag.Invoke("Fire", InvokeFlags.CallMethod, "Changed");
+			}
+			Assert.Equal(1, seen);
+		}
+
+		[Fact]
 		public void InterfaceNameAndGuid()
 		{
 			using(ComObject bag = new ComObject(PropertyBag))
