@@ -30,7 +30,7 @@ namespace Microsoft.WindowsCE.Forms
 		public MessageWindow()
 		{
 			m_proc = new WindowProc(privateWndProc);
-			this.Hwnd = CreateWindow(m_proc);
+			this.Hwnd = CreateWindow(IntPtr.Zero, m_proc);
 		}//MessageWindow()
 
 		public IntPtr Hwnd { get; private set; }
@@ -53,7 +53,7 @@ namespace Microsoft.WindowsCE.Forms
 		}//privateWndProc()
 
 		[DllImport("coredll")]
-		private extern static IntPtr CreateWindow(WindowProc proc);
+		private extern static IntPtr CreateWindow(IntPtr hWndParent, WindowProc proc);
 		[DllImport("coredll")]
 		private extern static bool DestroyWindow(IntPtr hWnd);
 	}//MessageWindow

@@ -18,6 +18,8 @@
  *                            (coredll stand-in's SendMessage), then hands back what the
  *                            handlers left in the [out] ARGS; fails with DISP_E_EXCEPTION
  *                            and the handler's message when one fails
+ * StandIn.Control, interface IStandInControl: the same members, and, once hosted
+ * (WinCreateCOMControl), Width and Height from its window in the coredll stand-in's table.
  * The licence call refuses every key.
  */
 #include <pthread.h>
@@ -83,6 +85,7 @@ struct Object
 	long refs;
 	Property *props;
 	Sink *sinks;
+	void *hWnd;
 };
 
 static pthread_mutex_t sinksLock = PTHREAD_MUTEX_INITIALIZER;
@@ -90,6 +93,7 @@ static uint32_t lastCookie;
 
 static const Class classes[] = {
 	{ "StandIn.PropertyBag", "IStandInPropertyBag", { 0x5f3e2a10, 0x7c41, 0x4b9d, { 0x9a, 0x2e, 0x61, 0x0c, 0x3d, 0x58, 0xb7, 0x14 } } },
+	{ "StandIn.Control", "IStandInControl", { 0x2b8d6e4f, 0x13a7, 0x4c52, { 0x8e, 0x0b, 0x94, 0x7f, 0x21, 0xc6, 0x5a, 0x3d } } },
 };
 
 static const struct { int code; const char *text; } messages[] = {
@@ -106,6 +110,10 @@ int g_SetOutVarByHandle(VARIANT *vars, const int *index, int cindex, const VARIA
 int g_CreateValueResult(uint16_t vt, const void *val, uint32_t count, VARIANT **pvar);
 int g_DeleteValueResult(VARIANT *v);
 intptr_t SendMessage(void *hWnd, uint32_t msg, intptr_t wParam, intptr_t lParam);
+typedef struct { int32_t left, top, right, bottom; } RECT;
+void *CreateWindow(void *hWndParent, void *proc);
+int GetWindowRect(void *hWnd, RECT *rect);
+int WinCreateFromProgID(const char *progID, Object **handle);
 
 /* UTF-8 to a new NUL-terminated UTF-16 string. */
 static uint16_t *bstr_from_utf8(const char *s)
@@ -252,15 +260,18 @@ static int invoke(Object *o, const char *member, const uint16_t *name, uint16_t 
 		var_copy(&(*p)->value, &argv[0]);
 		return S_OK;
 	}
+	RECT rect;
+	if(o->hWnd && (!strcmp(member, "Width") || !strcmp(member, "Height")) && GetWindowRect(o->hWnd, &rect))
+	{
+		int32_t size = 'W' == member[0] ? rect.right - rect.left : rect.bottom - rect.top;
+		return g_CreateValueResult(VT_I4, &size, 0, result);
+	}
 	if(!strcmp(member, "Var"))
 	{
 		uint32_t count = 0;
 		for(Property *q = o->props; q; q = q->next)
 			count++;
-		*result = calloc(1, sizeof(VARIANT));
-		(*result)->vt = VT_ARRAY | VT_VARIANT;
-		(*result)->array.count = count;
-		(*result)->array.data = calloc(count + 1, sizeof(VARIANT));
+		g_CreateValueResult(VT_ARRAY | VT_VARIANT, NULL, count, result);
 		count = 0;
 		for(Property *q = o->props; q; q = q->next)
 			var_copy((VARIANT *)(*result)->array.data + count++, &q->value);
@@ -274,10 +285,8 @@ static int invoke(Object *o, const char *member, const uint16_t *name, uint16_t 
 		int index = 1;
 		if(held)
 			g_SetOutVarByHandle(args, &index, 1, &held->value);
-		*result = calloc(1, sizeof(VARIANT));
-		(*result)->vt = VT_BOOL;
-		*(int16_t *)(*result)->raw = held ? -1 : 0;
-		return S_OK;
+		int16_t found = held ? -1 : 0;
+		return g_CreateValueResult(VT_BOOL, &found, 0, result);
 	}
 	if(!strcmp(member, "Fire"))
 	{
@@ -304,9 +313,7 @@ static int invoke(Object *o, const char *member, const uint16_t *name, uint16_t 
 	{
 		char text[256];
 		snprintf(text, sizeof text, "No value was put under '%s'", member);
-		*excep = calloc(1, sizeof(VARIANT));
-		(*excep)->vt = VT_BSTR;
-		(*excep)->bstrVal = bstr_from_utf8(text);
+		g_CreateValueResult(VT_BSTR, text, 0, excep);
 		return DISP_E_MEMBERNOTFOUND;
 	}
 	var_copy(*result = malloc(sizeof(VARIANT)), &(*p)->value);
@@ -495,6 +502,16 @@ int WinDisconnectFromConnectionPoint(Object *o, uint32_t cookie)
 	}
 	pthread_mutex_unlock(&sinksLock);
 	return S_OK;
+}
+
+/* #18: a new object of the ProgID's class, hosted in a new child window of hWndParent. */
+int WinCreateCOMControl(void *hWndParent, const char *progID, void **hControl, Object **hObj)
+{
+	*hControl = NULL;
+	int hr = WinCreateFromProgID(progID, hObj);
+	if(S_OK == hr)
+		*hControl = (*hObj)->hWnd = CreateWindow(hWndParent, NULL);
+	return hr;
 }
 
 /* #19: the interface name and, into iid, the IID. */

@@ -1,7 +1,9 @@
 /*
  * Stand-in for Windows CE's coredll windowing, built by gcc into libcoredll.so: a table of
  * windows, each with a callback. SendMessage calls the window's callback at once and returns
- * its result; after DestroyWindow, messages to that window go nowhere.
+ * its result; after DestroyWindow, messages to that window go nowhere. MoveWindow sets the
+ * rectangle that GetWindowRect answers. This table cannot see Mono's pointer capture, so
+ * GetCapture answers one window of its own that stands for the control holding the capture.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -10,14 +12,22 @@
 typedef void *HWND;
 typedef intptr_t (*WNDPROC)(HWND hWnd, uint32_t msg, intptr_t wParam, intptr_t lParam);
 
+typedef struct RECT
+{
+	int32_t left, top, right, bottom;
+} RECT;
+
 typedef struct Window
 {
 	int live;
 	WNDPROC proc;
+	HWND parent;
+	RECT rect;
 } Window;
 
 static Window *windows;
 static size_t count;
+static HWND capture, focus;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
 /* The window of a handle, or NULL; call it under the lock. */
@@ -27,8 +37,8 @@ static Window *window(HWND hWnd)
 	return i < count && windows[i].live ? &windows[i] : NULL;
 }
 
-/* A new window whose messages go to proc. */
-HWND CreateWindow(WNDPROC proc)
+/* A new window, a child of hWndParent unless it is null, whose messages go to proc. */
+HWND CreateWindow(HWND hWndParent, WNDPROC proc)
 {
 	pthread_mutex_lock(&lock);
 	size_t i = 0;
@@ -36,7 +46,7 @@ HWND CreateWindow(WNDPROC proc)
 		i++;
 	if(i == count)
 		windows = realloc(windows, ++count * sizeof *windows);
-	windows[i] = (Window){ 1, proc };
+	windows[i] = (Window){ 1, proc, hWndParent };
 	pthread_mutex_unlock(&lock);
 	return (HWND)(i + 1);
 }
@@ -56,6 +66,40 @@ int DestroyWindow(HWND hWnd)
 	Window *w = window(hWnd);
 	if(w)
 		w->live = 0;
+	pthread_mutex_unlock(&lock);
+	return NULL != w;
+}
+
+HWND GetCapture(void)
+{
+	if(!capture)
+		capture = CreateWindow(NULL, NULL);
+	return capture;
+}
+
+HWND SetFocus(HWND hWnd)
+{
+	HWND previous = focus;
+	focus = hWnd;
+	return previous;
+}
+
+int MoveWindow(HWND hWnd, int x, int y, int width, int height, int repaint)
+{
+	pthread_mutex_lock(&lock);
+	Window *w = window(hWnd);
+	if(w)
+		w->rect = (RECT){ x, y, x + width, y + height };
+	pthread_mutex_unlock(&lock);
+	return NULL != w;
+}
+
+int GetWindowRect(HWND hWnd, RECT *rect)
+{
+	pthread_mutex_lock(&lock);
+	Window *w = window(hWnd);
+	if(w)
+		*rect = w->rect;
 	pthread_mutex_unlock(&lock);
 	return NULL != w;
 }
