@@ -33,6 +33,11 @@ namespace Microsoft.WindowsCE.Forms
 			this.Hwnd = CreateWindow(IntPtr.Zero, m_proc);
 		}//MessageWindow()
 
+		~MessageWindow()
+		{
+			DestroyWindow(this.Hwnd);
+		}//Finalize()
+
 		public IntPtr Hwnd { get; private set; }
 
 		protected virtual void WndProc(ref Message m)
@@ -43,6 +48,7 @@ namespace Microsoft.WindowsCE.Forms
 		{
 			DestroyWindow(this.Hwnd);
 			this.Hwnd = IntPtr.Zero;
+			GC.SuppressFinalize(this);
 		}//Dispose()
 
 		private IntPtr privateWndProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
