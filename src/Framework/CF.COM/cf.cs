@@ -275,10 +275,10 @@ namespace Odyssey.CFCOM.Utility
 		////////////////////////////////////////////////////////////////////////////////
 
 		[DllImport("Odyssey.CFCOM.1248.dll", EntryPoint="#19")]
-		private static extern int WinInterfaceName(IntPtr h, out IntPtr ppInterfaceName, IntPtr paramsret);
+		private static extern int WinInterfaceName(IntPtr h, out IntPtr ppInterfaceName, IntPtr iid);
 
 		[DllImport("Odyssey.CFCOM.1248.dll", EntryPoint="#19")]
-		private static extern int WinInterfaceGuid(IntPtr h, IntPtr ppInterfaceName, byte[] ret);
+		private static extern int WinInterfaceGuid(IntPtr h, IntPtr ppInterfaceName, byte[] iid);
 
 		////////////////////////////////////////////////////////////////////////////////
 		// Licensing
