@@ -667,7 +667,7 @@ namespace Odyssey.CFCOM.Utility
 		private class Info
 		{
 			/// Number of ticks per millisecond
-			internal const long TicksPerMillisecond = (long)10000;
+			internal const long TicksPerMillisecond = 10000;
 
 			/// Number of ticks per second
 			internal const long TicksPerSecond = TicksPerMillisecond * 1000;
@@ -737,7 +737,7 @@ namespace Odyssey.CFCOM.Utility
 					return 0.0;
 
 				if (ticks < Info.TicksPerDay)			   // This is a ticks value
-					ticks += (Info.DoubleDateOffset);  // convert to double date range
+					ticks += Info.DoubleDateOffset;  // convert to double date range
 	
 				if (ticks < Info.OADateMinAsTicks)
 					return 0.0;
@@ -754,9 +754,9 @@ namespace Odyssey.CFCOM.Utility
 			public static long FromOADate(double d)
 			{
 				if (d <= Info.OADateMinAsDouble)
-					return (long)Info.OADateMinAsTicks;
+					return Info.OADateMinAsTicks;
 				if (d >= Info.OADateMaxAsDouble)
-					return (long)Info.DateTimeMaxTicks;
+					return Info.DateTimeMaxTicks;
 
 				// Conversion to long will not cause an overflow here, as at this point the "d" is in between OADateMin and OADateMax
 				long millis = (long)(d * Info.MillisPerDay + (d >= 0 ? 0.5 : -0.5));
@@ -773,8 +773,8 @@ namespace Odyssey.CFCOM.Utility
 				if (millis < 0)
 					return 0L;
 				if (millis >= Info.MaxMillis)
-					return (long)Info.DateTimeMaxTicks;
-				return (long)(millis * Info.TicksPerMillisecond);
+					return Info.DateTimeMaxTicks;
+				return millis * Info.TicksPerMillisecond;
 			}//FromOADate()
 		}//DateConverter
 	
