@@ -29,7 +29,7 @@ namespace Odyssey.CFCOM
 				m_vars = m_xObj.Invoke("Var", InvokeFlags.GetProperty);
 			}
 		
-			if(m_vars as Array != null)
+			if(m_vars is Array)
 			{
 				int count = ((Array)m_vars).Length;
 				m_index++;
@@ -48,10 +48,9 @@ namespace Odyssey.CFCOM
 					m_vars = m_xObj.Invoke("Var", InvokeFlags.GetProperty);
 				}
 
-				object vars = m_vars;
-				if(vars as Array != null)
+				Array arr = m_vars as Array;
+				if(null != arr)
 				{
-					Array arr = (Array)vars;
 					if(m_index >= 0 && m_index < arr.Length)
 					{
 						return arr.GetValue(m_index);
