@@ -438,9 +438,8 @@ namespace Odyssey.CFCOM
 							}
 
 							///// Convert and set error message output parameter.
-							object strErrorMessage = e.Message;
 							IntPtr varMessage = IntPtr.Zero;
-							cf.g_VarToVariant(strErrorMessage, out varMessage);
+							cf.g_VarToVariant(e.Message, out varMessage);
 							if(IntPtr.Zero != varMessage)
 							{
 								cf.g_SetOutVar(m.WParam, 2, varMessage);
