@@ -12,7 +12,7 @@ namespace Odyssey.CFCOM
 	public class ComControl : Control
 	{
 		private string m_progID = string.Empty;
-		private IntPtr m_hDummy;
+		private IntPtr m_hWnd;
 		private IntPtr m_hControl;
 		private ComObject m_xObj = new ComObject();
 		
@@ -60,10 +60,10 @@ namespace Odyssey.CFCOM
 				if(null != value && 0 < value.Length)
 				{
 					this.Capture = true;
-					m_hDummy = GetCapture();
+					m_hWnd = GetCapture();
 					this.Capture = false;
 					IntPtr hObj = IntPtr.Zero;
-					int hr = cf.g_CreateCOMControl(m_hDummy, value, out m_hControl, out hObj);
+					int hr = cf.g_CreateCOMControl(m_hWnd, value, out m_hControl, out hObj);
 					if(0 <= hr)
 					{
 						///// Set the COM object handle.
@@ -139,7 +139,7 @@ namespace Odyssey.CFCOM
 				DestroyWindow(m_hControl);
 			}
 			m_progID = string.Empty;
-			m_hDummy = IntPtr.Zero;
+			m_hWnd = IntPtr.Zero;
 			m_hControl = IntPtr.Zero;
 		}//privateDispose()
 
